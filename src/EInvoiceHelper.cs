@@ -22,7 +22,7 @@ namespace DalviLix
         public static string getTempFile(int num)
         {
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            return folder + "\\tmp" + num;
+            return System.IO.Path.Combine(folder, "tmp" + num);
         }
 
         public static string getZipNameWNumbering(string name, string att = "sig")
@@ -47,7 +47,7 @@ namespace DalviLix
 
         public static string clearUrlPrefix(string path)
         {
-            return path.Replace("file:///", "");
+            return path.StartsWith("file:///") ? new Uri(path).LocalPath : path;
         }
     }
 }

@@ -112,7 +112,7 @@ namespace WebSupergoo.Annotations
                     List<string> names = new List<string>(name.Split('.'));
 
                     lastName = names[names.Count - 1];
-                    if (string.IsNullOrEmpty(names[names.Count - 1])) names.RemoveAt(names.Count - 1);
+                    names.RemoveAt(names.Count - 1);
 
                     string shortname = string.Join(".", names);
                     FieldElement parent = new FieldElement((IndirectObject)Form.Doc.Form[shortname]);
@@ -120,7 +120,7 @@ namespace WebSupergoo.Annotations
                     parent.EntryKids.Add(FieldElement);
                     FieldElement.EntryParent = parent;
                     if (!string.IsNullOrEmpty(lastName))
-                        FieldElement.EntryT = name;
+                        FieldElement.EntryT = lastName;
                 }
                 else
                 {
