@@ -78,7 +78,7 @@ namespace WebSupergoo.ABCpdf11
 		public int AddText(string text)
 		{
 			((Page)ObjectSoup[Page]).Resources("Font")["F" + Font] = new RefAtom(Font);
-			double width = text.Length * (FontSize * 0.55 + TextStyle.CharSpacing);
+			double width = text.Length * (FontSize * 0.7 + TextStyle.CharSpacing);
 			string operators = "BT /F" + Font + " " + FontSize + " Tf " + Atom.Format(TextStyle.CharSpacing) + " Tc "
 				+ Atom.Format(Pos.X) + " " + Atom.Format(Pos.Y - FontSize * 0.8) + " Td " + StringAtom.Literal(text) + " Tj ET";
 			XRect bounds = new XRect();

@@ -254,6 +254,8 @@ namespace WebSupergoo.ABCpdf11.Elements
 		public AcroFormElement(Element host) : base(host) { }
 
 		public ArrayElement<FieldElement> EntryFields { get { return Get<ArrayElement<FieldElement>>("Fields"); } set { Set("Fields", value); } }
+		public string EntryDA { get { return GetText("DA"); } set { SetText("DA", value); } }
+		public Element EntryDR { get { return Get<Element>("DR"); } set { Set("DR", value); } }
 	}
 
 	public class FieldElement : Element

@@ -176,6 +176,7 @@ namespace WebSupergoo.ABCpdf11.Objects
 			double w = bs != null && bs["W"] != null ? ((NumAtom)bs["W"]).Num : 1;
 
 			StringBuilder ops = new StringBuilder(Atom.Format(w) + " w ");
+			if (bs != null && bs["D"] != null && (bs["S"] as NameAtom)?.Text == "D") ops.Append(bs["D"] + " 0 d ");
 			if (c != null) ops.Append(Color(c, "RG"));
 			if (ic != null) ops.Append(Color(ic, "rg"));
 			if (subtype == "Square" || subtype == "Circle")

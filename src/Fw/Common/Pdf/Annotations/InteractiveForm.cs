@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 
 using WebSupergoo.ABCpdf11;
+using WebSupergoo.ABCpdf11.Atoms;
 using WebSupergoo.ABCpdf11.Elements;
 using WebSupergoo.ABCpdf11.Objects;
 
@@ -31,6 +32,12 @@ namespace WebSupergoo.Annotations
 				catalog.EntryAcroForm = new AcroFormElement(catalog);
 			if (catalog.EntryAcroForm.EntryFields == null)
 				catalog.EntryAcroForm.EntryFields = new ArrayElement<FieldElement>(catalog);
+			if (catalog.EntryAcroForm.EntryDA == null)
+			{
+				// the default appearance of variable text, in Helvetica of the field's height
+				catalog.EntryAcroForm.EntryDA = "/Helv 0 Tf 0 g";
+				catalog.EntryAcroForm.EntryDR = new Element(Atom.FromString("<</Font <</Helv " + doc.AddFont("Helvetica") + " 0 R>>>>"), catalog.Host);
+			}
 
 			YesCheckBoxAppearance = GenerateAppearanceStream(YesCheckBoxCharacter);
 			OffCheckBoxAppearance = GenerateAppearanceStream(null);
