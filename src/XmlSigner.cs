@@ -88,10 +88,7 @@ namespace DalviLix
         {
             public XmlDocument Properties;
 
-            public XadesSignedXml(XmlDocument xd) : base(xd)
-            {
-                KeyInfo = new KeyInfo();
-            }
+            public XadesSignedXml(XmlDocument xd) : base(xd) { }
 
             public override XmlElement GetIdElement(XmlDocument document, string idValue)
             {

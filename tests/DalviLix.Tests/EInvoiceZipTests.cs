@@ -166,7 +166,7 @@ namespace DalviLix.Tests
             Assert.Equal("3", envelopeValue(path, "//ns:attachments/ns:count"));
             Assert.Equal("2108", envelopeValue(path, "//ns:attachments/ns:size"));
             Assert.Equal("574", envelopeValue(path, "//ns:attachment[ns:filename='priloga.pdf']/ns:size"));
-            Assert.Equal(4, listing(Path.Combine(folder, "racun.backup1.zip")).Count() + 1);
+            Assert.Equal(3, listing(Path.Combine(folder, "racun.backup1.zip")).Count());
         }
 
         [Fact]
