@@ -58,7 +58,7 @@ namespace DalviLix
                     Console.WriteLine("Certificate Verified?: {0}{1}", x509.Verify(), Environment.NewLine);
                     Console.WriteLine("Simple Name: {0}{1}", x509.GetNameInfo(X509NameType.SimpleName, true), Environment.NewLine);
                     Console.WriteLine("Signature Algorithm: {0}{1}", x509.SignatureAlgorithm.FriendlyName, Environment.NewLine);
-                    Console.WriteLine("Private Key: {0}{1}", x509.PrivateKey.ToXmlString(false), Environment.NewLine);
+                    Console.WriteLine("Private Key: {0}{1}", x509.PrivateKey?.ToXmlString(false), Environment.NewLine);
                     Console.WriteLine("Public Key: {0}{1}", x509.PublicKey.Key.ToXmlString(false), Environment.NewLine);
                     Console.WriteLine("Certificate Archived?: {0}{1}", x509.Archived, Environment.NewLine);
                     Console.WriteLine("Length of Raw Data: {0}{1}", x509.RawData.Length, Environment.NewLine);

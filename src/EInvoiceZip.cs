@@ -381,7 +381,7 @@ namespace DalviLix
                 // remove the package and make envelope the root node
                 XmlNode newRootNode = xd.SelectSingleNode("//ns:envelope", manager);
 
-                foreach (XmlAttribute atr in newRootNode.Attributes)
+                foreach (XmlAttribute atr in newRootNode.Attributes.Cast<XmlAttribute>().ToList())
                 {
                     newRootNode.Attributes.Remove(atr);
                 }
@@ -390,7 +390,7 @@ namespace DalviLix
                 xd.RemoveChild(oldRootNode);
                 xd.AppendChild(newRootNode);
 
-                foreach (XmlAttribute atr in newRootNode.Attributes)
+                foreach (XmlAttribute atr in newRootNode.Attributes.Cast<XmlAttribute>().ToList())
                 {
                     newRootNode.Attributes.Remove(atr);
                 }

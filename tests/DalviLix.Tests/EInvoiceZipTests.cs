@@ -41,6 +41,7 @@ namespace DalviLix.Tests
         private readonly CertificateFixture fixture;
         private readonly List<string> log = new List<string>();
         private readonly string folder = Path.Combine(Path.GetTempPath(), "dalvilix-" + Guid.NewGuid().ToString("N"));
+        private string zipName = "racun.zip";
 
         public EInvoiceZipTests(CertificateFixture fixture)
         {
@@ -54,10 +55,10 @@ namespace DalviLix.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
         }
 
-        // folder/racun.zip holding the given files of data/
+        // folder/zipName holding the given files of data/
         private string package(params string[] files)
         {
-            string path = Path.Combine(folder, "racun.zip");
+            string path = Path.Combine(folder, zipName);
             File.Delete(path);
             using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
@@ -115,15 +116,16 @@ namespace DalviLix.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void SignsTheERacunAndCorrectsItsSizeInTheEnvelope(bool sloSignMode)
+        [InlineData(false, "racun.zip")]
+        [InlineData(true, "racun.Zip")]
+        public void SignsTheERacunAndCorrectsItsSizeInTheEnvelope(bool sloSignMode, string name)
         {
             CertStoreHelper.storeCertSubject(fixture.Cert.Subject);
+            zipName = name;
 
             Assert.True(EInvoiceZip.signZIPPackage(package("racun.xml", "racun.env", "racun.pdf"), log.Add, sloSignMode));
 
-            string signed = Path.Combine(folder, "racun.sig.zip");
+            string signed = Path.Combine(folder, "racun.sig" + Path.GetExtension(name));
             XmlDocument racun = entry(signed, "racun.xml");
             XmlElement signature = (XmlElement)racun.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
             SignedXml signedXml = new SignedXml(racun);
