@@ -21,9 +21,9 @@ namespace WebSupergoo.Annotations
 
 			cae.EntryC = clr;	
 
-			string[] endColours = fillColor.Split(' ');
+			string[] fillColours = fillColor.Split(' ');
 
-			double[] ec = Array.ConvertAll<string, double>(endColours,
+			double[] ec = Array.ConvertAll<string, double>(fillColours,
 			delegate(string s) { return Double.Parse(s, NumberFormatInfo.InvariantInfo) / 255.0; });
 
 			cae.EntryIC = ec;

@@ -126,8 +126,8 @@ namespace WebSupergoo.Annotations
                 {
                     FieldElement.EntryT = name;
 
-                    CatalogElement aro = new CatalogElement(Form.Doc.ObjectSoup[Form.Doc.Root]);
-                    aro.EntryAcroForm.EntryFields.Add(FieldElement);
+                    CatalogElement catalog = new CatalogElement(Form.Doc.ObjectSoup[Form.Doc.Root]);
+                    catalog.EntryAcroForm.EntryFields.Add(FieldElement);
                 }
             }
         }

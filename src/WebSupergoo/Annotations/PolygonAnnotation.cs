@@ -28,9 +28,9 @@ namespace WebSupergoo.Annotations
 
 			pae.EntryC = clr;
 
-			string[] endColours = fillColor.Split(' ');
+			string[] fillColours = fillColor.Split(' ');
 
-			double[] ec = Array.ConvertAll<string, double>(endColours,
+			double[] ec = Array.ConvertAll<string, double>(fillColours,
 			delegate(string s) { return Double.Parse(s, NumberFormatInfo.InvariantInfo) / 255.0; });
 
 			pae.EntryIC = ec;

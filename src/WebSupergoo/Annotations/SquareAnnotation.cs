@@ -10,28 +10,28 @@ namespace WebSupergoo.Annotations
 		public SquareAnnotation(InteractiveForm form, string rect, string borderColor, string fillColor)
 			: base(form)
 		{
-			SquareAnnotationElement cae = new SquareAnnotationElement(this.AnnotationElement.Object);
-			cae.EntrySubtype = "Square";
-			cae.EntryRect = new RectangleElement(ArrayAtom.FromXRect(new WebSupergoo.ABCpdf11.XRect(rect)), cae.Host);
+			SquareAnnotationElement sae = new SquareAnnotationElement(this.AnnotationElement.Object);
+			sae.EntrySubtype = "Square";
+			sae.EntryRect = new RectangleElement(ArrayAtom.FromXRect(new WebSupergoo.ABCpdf11.XRect(rect)), sae.Host);
 
 			string[] borderColours = borderColor.Split(' ');
 
 			double[] clr = Array.ConvertAll<string, double>(borderColours,
 			delegate(string s) { return Double.Parse(s, NumberFormatInfo.InvariantInfo) / 255.0; });
 
-			cae.EntryC = clr;		
+			sae.EntryC = clr;		
 
-			string[] endColours = fillColor.Split(' ');
+			string[] fillColours = fillColor.Split(' ');
 
-			double[] ec = Array.ConvertAll<string, double>(endColours,
+			double[] ec = Array.ConvertAll<string, double>(fillColours,
 			delegate(string s) { return Double.Parse(s, NumberFormatInfo.InvariantInfo) / 255.0; });
 
-			cae.EntryIC = ec;
+			sae.EntryIC = ec;
 
-			this.AnnotationElement = cae;
+			this.AnnotationElement = sae;
 		}
 
-		public SquareAnnotationElement PolylineElement
+		public SquareAnnotationElement SquareElement
 		{
 			get { return (SquareAnnotationElement)AnnotationElement; }
 		}

@@ -35,7 +35,7 @@ namespace WebSupergoo.Annotations
 		private FormXObject GenerateAppearanceStream(Doc doc, string caption, string color, out Double aspectRatio)
 		{
 			int previousPage = doc.Page;
-			string previousMediaBox = doc.Rect.String;
+			string previousRect = doc.Rect.String;
 			double previousWidth = doc.Width;
 			string previousColor = doc.Color.String;
 			int previousFont = doc.Font;
@@ -67,7 +67,7 @@ namespace WebSupergoo.Annotations
 			aspectRatio = doc.Rect.Width / doc.Rect.Height;
 
 			doc.Page = previousPage;
-			doc.Rect.String = previousMediaBox;
+			doc.Rect.String = previousRect;
 			doc.Width = previousWidth;
 			doc.Color.String = previousColor;
 			doc.FontSize = previousFontSize;
