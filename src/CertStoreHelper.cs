@@ -84,8 +84,7 @@ namespace DalviLix
         public static string getCertSubject ()
         {
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string path = System.IO.File.ReadAllText(folder + "\\solravel_podpis_cert_subject.txt");
-            return path;
+            return System.IO.File.ReadAllText(folder + "\\solravel_podpis_cert_subject.txt");
         }
     }
 }

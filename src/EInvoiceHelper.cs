@@ -40,9 +40,8 @@ namespace DalviLix
         public static string getZipNameW(string name, string att = "sig")
         {
             string replace = "." + att + ".$1";
-            System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(".(PDF|XML|ZIP|JSON|pdf|json|xml|zip)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            string result = rgx.Replace(name, replace);
-            return result;
+            System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(".(pdf|xml|zip|json)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return rgx.Replace(name, replace);
         }
 
         public static string clearUrlPrefix(string path)

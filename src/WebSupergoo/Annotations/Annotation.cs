@@ -13,7 +13,7 @@ namespace WebSupergoo.Annotations
         public readonly InteractiveForm Form;
 
         /// <summary>
-        /// Initializes a new annotation in the current page. The annotation is not visible until you set BorderWidth and/or RectRect.
+        /// Initializes a new annotation in the current page. The annotation is not visible until you set BorderWidth and/or Rect.
         /// </summary>
         /// <param name="form">An InteractiveForm instance.</param>
         protected Annotation(InteractiveForm form)
@@ -23,7 +23,7 @@ namespace WebSupergoo.Annotations
 
             Form = form;
             int annot = form.Doc.AddObject("<</Type /Annot /F 4>>");
-            AnnotationElement = new AnnotationElement((IndirectObject)form.Doc.ObjectSoup[annot]);
+            AnnotationElement = new AnnotationElement(form.Doc.ObjectSoup[annot]);
 
             AddToPage();
         }
@@ -37,7 +37,7 @@ namespace WebSupergoo.Annotations
         internal Annotation(int id, InteractiveForm form, bool addToPage)
         {
             Form = form;
-            AnnotationElement = new AnnotationElement((IndirectObject)form.Doc.ObjectSoup[id]);
+            AnnotationElement = new AnnotationElement(form.Doc.ObjectSoup[id]);
             if (addToPage)
                 AddToPage();
         }
@@ -77,7 +77,7 @@ namespace WebSupergoo.Annotations
         {
             set
             {
-                BorderStyleElement.EntryD = new ArrayElement<Element>((Atom)ABCpdf11.Atoms.Atom.FromString(value), AnnotationElement.Host);
+                BorderStyleElement.EntryD = new ArrayElement<Element>(Atom.FromString(value), AnnotationElement.Host);
             }
         }
 
@@ -109,7 +109,7 @@ namespace WebSupergoo.Annotations
 
             set
             {
-                AnnotationElement.EntryRect = new RectangleElement((ArrayAtom)ArrayAtom.FromXRect(value), AnnotationElement.Host);
+                AnnotationElement.EntryRect = new RectangleElement(ArrayAtom.FromXRect(value), AnnotationElement.Host);
             }
         }
 
@@ -169,10 +169,8 @@ namespace WebSupergoo.Annotations
         /// </summary>
         public void UpdateAppearance()
         {
-            IndirectObject anObj = AnnotationElement.Object;
-            if (anObj is ABCpdf11.Objects.Annotation)
+            if (AnnotationElement.Object is ABCpdf11.Objects.Annotation annObj)
             {
-                ABCpdf11.Objects.Annotation annObj = (ABCpdf11.Objects.Annotation)anObj;
                 annObj.UpdateAppearance();
             }
         }

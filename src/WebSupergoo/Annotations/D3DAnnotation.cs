@@ -85,5 +85,5 @@ namespace WebSupergoo.Annotations
 		{
 			get { return (D3DAnnotationElement)AnnotationElement; }
 		}
-	};
+	}
 }

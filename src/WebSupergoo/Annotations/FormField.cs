@@ -21,7 +21,7 @@ namespace WebSupergoo.Annotations
             Name = name;
             Form = form;
 
-            FieldElement = new FieldElement((IndirectObject)Form.Doc.ObjectSoup[fieldID]);
+            FieldElement = new FieldElement(Form.Doc.ObjectSoup[fieldID]);
 
             Widgets = new List<WidgetAnnotation>();
             Widgets.Add(new WidgetAnnotation(fieldID, form, true));
@@ -56,7 +56,7 @@ namespace WebSupergoo.Annotations
             Name = name;
             Form = form;
 
-            FieldElement = new FieldElement((IndirectObject)Form.Doc.ObjectSoup[fieldID]);
+            FieldElement = new FieldElement(Form.Doc.ObjectSoup[fieldID]);
 
             Widgets = kids;
 
@@ -72,7 +72,7 @@ namespace WebSupergoo.Annotations
             ComboFieldElement combo = new ComboFieldElement(FieldElement.Object);
 
             if (options != null)
-                ((FieldElement)combo).EntryOpt = new ArrayElement<Element>(ArrayAtom.FromStrings(options), Host);
+                combo.EntryOpt = new ArrayElement<Element>(ArrayAtom.FromStrings(options), Host);
             if (selected != null)
                 combo.EntryI = selected;
         }
@@ -115,7 +115,7 @@ namespace WebSupergoo.Annotations
                     names.RemoveAt(names.Count - 1);
 
                     string shortname = string.Join(".", names);
-                    FieldElement parent = new FieldElement((IndirectObject)Form.Doc.Form[shortname]);
+                    FieldElement parent = new FieldElement(Form.Doc.Form[shortname]);
                     if (parent.EntryKids == null) parent.EntryKids = new ArrayElement<FieldElement>();
                     parent.EntryKids.Add(FieldElement);
                     FieldElement.EntryParent = parent;

@@ -58,7 +58,7 @@ namespace WebSupergoo.Annotations
 			{
 				LineAnnotationElement le = new LineAnnotationElement(this.AnnotationElement.Object);
 
-				le.EntryCap = (value == null) ? false : true; // So that the text appears above the line
+				le.EntryCap = value != null; // So that the text appears above the line
 				le.EntryContents = value;
 			}
 		}
@@ -69,7 +69,7 @@ namespace WebSupergoo.Annotations
 			{
 				LineAnnotationElement le = new LineAnnotationElement(this.AnnotationElement.Object);
 
-				le.EntryCap = (value == null) ? false : true;
+				le.EntryCap = value != null;
 				le.EntryRC = new Element(new StringAtom(value), le.Host); // This text displayed instead of Contents
 			}
 		}
